@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// a pane the animator lays over the FlipChart.
+public class GlassPaneController : MonoBehaviour
+{
+}

@@ -1,0 +1,1 @@
+public enum AggregationMechanism { consensus, hyperswarm, bootstrapping, probabilistic }

@@ -1,0 +1,1 @@
+public enum FollowUpQuestionType { none, top, topBot, scaledRanking }

@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+
+// the user's ranking submitted for a page.
+[Serializable]
+public class QuestionResponse
+{
+    public int page;
+    public User user;
+    public List<string> finalList;
+    public List<string> initialList;
+
+    public QuestionResponse(int page, User user, List<string> finalList, List<string> initialList)
+    {
+        this.page = page;
+        this.user = user;
+        this.finalList = finalList;
+        this.initialList = initialList;
+    }
+}
