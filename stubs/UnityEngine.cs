@@ -152,10 +152,7 @@ namespace UnityEngine
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
     }
 
-    public struct Color
-    {
-        public float r, g, b, a;
-    }
+    public struct Color { }
 
     public class Animator : Behaviour
     {

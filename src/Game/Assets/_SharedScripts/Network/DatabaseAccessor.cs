@@ -7,7 +7,7 @@ using UnityEngine;
 // of each session is written to <databaseFolder>/<sessionID>.json.
 public class DatabaseAccessor : MonoBehaviour
 {
-    public string databaseFolder = "Database";
+    public string databaseFolder;
     public Question currentQuestion;
 
     // a repeated question is written as {"$ref": ...} to its first instance, so it is the same object.
