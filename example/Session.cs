@@ -208,7 +208,7 @@ public class Session
     }
 
     // every active text, the tiles in order, sliders and buttons
-    public string Screen(Player player)
+    private string Screen(Player player)
     {
         StringBuilder screen = new StringBuilder("---- " + player.username + " ----\n");
         Print(player.transform, screen);

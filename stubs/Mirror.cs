@@ -23,7 +23,6 @@ namespace Mirror
     public class NetworkBehaviour : MonoBehaviour
     {
         public bool isServer => NetworkServer.active;
-        public bool isLocalPlayer { get; internal set; }
         public virtual void OnStartLocalPlayer() { }
     }
 
@@ -35,9 +34,7 @@ namespace Mirror
         public static void AddPlayerForConnection(NetworkConnectionToClient conn, GameObject player)
         {
             connections[conn.connectionId] = conn;
-            NetworkBehaviour identity = player.GetComponent<NetworkBehaviour>();
-            identity.isLocalPlayer = true;
-            identity.OnStartLocalPlayer();
+            player.GetComponent<NetworkBehaviour>().OnStartLocalPlayer();
         }
 
         internal static void Reset()

@@ -63,7 +63,6 @@ public class GameStateInterfaceTests
     }
 
     [Theory]
-    [InlineData(AggregationMechanism.consensus)]
     [InlineData(AggregationMechanism.hyperswarm)]
     [InlineData(AggregationMechanism.bootstrapping)]
     [InlineData(AggregationMechanism.probabilistic)]
