@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Mirror;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -14,7 +15,7 @@ public class GameStateInterfaceTests
     readonly string databaseFolder = Path.Combine(Path.GetTempPath(), "flipchart-" + System.Guid.NewGuid());
 
     // pages: question 1 round 0, question 1 round 1, question 2 round 0; two responses a round
-    GameStateInterface StartServer(AggregationMechanism mechanism)
+    GameStateInterface StartServer(AggregationMechanism mechanism, float clipping = 0)
     {
         Engine.Reset();
         new GameObject("NetworkManager").AddComponent<NetworkManager>().StartHost();
@@ -22,7 +23,7 @@ public class GameStateInterfaceTests
         GameStateInterface gameState = new GameObject("GameStateInterface(Clone)").AddComponent<GameStateInterface>();
         Question question = new Question { settings = new QuestionSettings { text = "Rank", objects = items, flipsPerRound = new List<int> { 3, 3 }, rankingType = "x" } };
         Question other = new Question { settings = new QuestionSettings { text = "Other", objects = items, flipsPerRound = new List<int> { 3 }, rankingType = "y" } };
-        SessionSettings settings = new SessionSettings { responsesPerRound = 2, aggregationMechanism = mechanism, hyperswarmSize = 1, bootstrappingSamples = 2 };
+        SessionSettings settings = new SessionSettings { responsesPerRound = 2, aggregationMechanism = mechanism, hyperswarmSize = 1, bootstrappingSamples = 2, clipping = clipping };
         gameState.SetQuestionQueue(new PageQueue { settings = settings, questions = new List<Question> { question, question, other }, rounds = new List<int> { 0, 1, 0 } });
         Engine.Run(0.1f);
         return gameState;
@@ -80,6 +81,20 @@ public class GameStateInterfaceTests
         {
             Assert.Equal(new List<string> { "D", "B", "A", "C" }, gameState.GetPageRanking(1, user));
         }
+    }
+
+    // bootstrapping with the requester's response the only one; probabilistic with both first places clipped
+    [Theory]
+    [InlineData(AggregationMechanism.bootstrapping, 0f, 1)]
+    [InlineData(AggregationMechanism.probabilistic, 0.6f, 2)]
+    public void AMechanismWithNoOtherRankingToDrawOnStillRanksEveryItem(AggregationMechanism mechanism, float clipping, int responses)
+    {
+        GameStateInterface gameState = StartServer(mechanism, clipping);
+
+        User user = Respond(gameState, 0, "D", "B", "A", "C");
+        if (responses > 1) Respond(gameState, 0, "A", "B", "C", "D");
+
+        Assert.Equal(items, gameState.GetPageRanking(1, user).OrderBy(o => o));
     }
 
     [Fact]

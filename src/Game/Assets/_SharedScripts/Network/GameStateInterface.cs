@@ -392,7 +392,7 @@ public class GameStateInterface : NetworkBehaviour
         for (int i = 0; i < numUsers; i++)
         {
             userIndex = UnityEngine.Random.Range(0, pageResponses.Count);
-            if (userIndex == requester)
+            if (userIndex == requester && pageResponses.Count > 1)
             {
                 i--;
             }
@@ -450,14 +450,16 @@ public class GameStateInterface : NetworkBehaviour
 
         float r = UnityEngine.Random.value;
         float s = 0f;
+        int last = -1;
 
         for (int j = 0; j < weights.Length; ++j)
         {
             if (weights[j] <= 0f) continue;
+            last = j;
             s += (float)weights[j] / (float)total;
             if (s >= r) return j;
         }
-        return -1;
+        return last;
     }
 
     public List<int> GetRanksToAggregate(List<int> rankOrder, int currentRankIndex)
@@ -516,9 +518,10 @@ public class GameStateInterface : NetworkBehaviour
             if (selectedIndex == -1)
             {
                 Debug.Log("What");
+                selectedIndex = GetRandomWeightedIndex(Enumerable.Range(0, numObjects).Select(o => indexList.Contains(o) ? 0 : 1).ToArray());
             }
 
-            //If none set -1
+            //If no weight was left, one of the objects left was picked evenly
             indexList.Add(selectedIndex);
         }
 
