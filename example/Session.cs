@@ -46,17 +46,17 @@ public class Session
         flipChart.exampleQuestionDesiredOrder = new List<string> { "Elephant", "Horse", "Cat", "Mouse" };
 
         RoundCounterController roundCounter = Child<RoundCounterController>(chart, "Round Counter");
-        roundCounter.frontText = Child<TMP_Text>(roundCounter.gameObject, "Front");
-        roundCounter.backText = Child<TMP_Text>(roundCounter.gameObject, "Back");
+        roundCounter.frontText = Child<TextMeshProUGUI>(roundCounter.gameObject, "Front");
+        roundCounter.backText = Child<TextMeshProUGUI>(roundCounter.gameObject, "Back");
         flipChart.progressBar = Child<ProgressBarController>(chart, "Progress Bar");
         flipChart.progressBar.slider = flipChart.progressBar.gameObject.AddComponent<Slider>();
-        flipChart.questionFrontText = Child<TMP_Text>(chart, "Question");
-        flipChart.questionBackText = Child<TMP_Text>(chart, "Question Back");
+        flipChart.questionFrontText = Child<TextMeshProUGUI>(chart, "Question");
+        flipChart.questionBackText = Child<TextMeshProUGUI>(chart, "Question Back");
 
         ButtonController buttons = chart.AddComponent<ButtonController>();
         flipChart.buttonController = buttons;
         InstructionController instructions = Child<InstructionController>(chart, "Instructions");
-        instructions.topInstructionText = Child<TMP_Text>(instructions.gameObject, "Instruction Text");
+        instructions.topInstructionText = Child<TextMeshProUGUI>(instructions.gameObject, "Instruction Text");
         instructions.buttonController = buttons;
         GameObject tutorial = Child(instructions.gameObject, "Tutorial");
         GameObject roundButtons = Child(instructions.gameObject, "Round Buttons");
@@ -76,19 +76,19 @@ public class Session
         flipChart.listController = scrollView.AddComponent<ListController>();
         flipChart.listController.reorderableList = list;
         flipChart.arrowCounter = Child<CounterController>(chart, "Moves Counter");
-        flipChart.arrowCounter.counterText = flipChart.arrowCounter.gameObject.AddComponent<TMP_Text>();
+        flipChart.arrowCounter.counterText = flipChart.arrowCounter.gameObject.AddComponent<TextMeshProUGUI>();
         flipChart.listController.counter = flipChart.arrowCounter;
         flipChart.groupCursor = Child<GroupCursorController>(chart, "Group Cursor");
 
         GameObject timerPanel = Child(chart, "Timer Panel");
         flipChart.timer = Child<TimerController>(timerPanel, "Timer");
-        flipChart.timer.timerText = flipChart.timer.gameObject.AddComponent<TMP_Text>();
+        flipChart.timer.timerText = flipChart.timer.gameObject.AddComponent<TextMeshProUGUI>();
         buttons.submitButton = AddButton(timerPanel, "submit", flipChart.SubmitRanking);
 
         flipChart.waitScreen = Child<WaitScreenController>(chart, "Wait Screen");
-        flipChart.waitScreen.waitText = flipChart.waitScreen.gameObject.AddComponent<TMP_Text>();
+        flipChart.waitScreen.waitText = flipChart.waitScreen.gameObject.AddComponent<TextMeshProUGUI>();
         flipChart.followUpScreen = Child<FollowUpScreenController>(chart, "Follow Up Screen");
-        flipChart.followUpScreen.questionText = Child<TMP_Text>(flipChart.followUpScreen.gameObject, "Follow Up Question");
+        flipChart.followUpScreen.questionText = Child<TextMeshProUGUI>(flipChart.followUpScreen.gameObject, "Follow Up Question");
         AddButton(flipChart.followUpScreen.gameObject, "submit-confidence", flipChart.SubmitConfidencePage);
         flipChart.followUpScreen.gameObject.SetActive(false);
         flipChart.newRoundScreen = Child<NewRoundScreenController>(chart, "New Round Screen");
@@ -96,7 +96,7 @@ public class Session
         flipChart.disableUIScreen = Child(chart, "Disable UI Screen");
 
         flipChart.endPanel = Child(root, "End Panel");
-        flipChart.endPanel.AddComponent<TMP_Text>().text = "The session is over. Thank you for taking part!";
+        flipChart.endPanel.AddComponent<TextMeshProUGUI>().text = "The session is over. Thank you for taking part!";
         flipChart.endPanel.SetActive(false);
 
         Player player = root.AddComponent<Player>();

@@ -1,10 +1,15 @@
-// Stand-in for TextMeshPro (TMPro): a text on an object.
+// Stand-in for TextMeshPro (TMPro): a text on an object. TMP_Text is abstract, as in TextMeshPro;
+// TextMeshProUGUI is the UI text that is added to objects.
 using UnityEngine;
 
 namespace TMPro
 {
-    public class TMP_Text : Behaviour
+    public abstract class TMP_Text : Behaviour
     {
         public string text = "";
+    }
+
+    public class TextMeshProUGUI : TMP_Text
+    {
     }
 }

@@ -54,7 +54,7 @@ public class ListController : MonoBehaviour
             GameObject tile = new GameObject(item);
             tile.transform.SetParent(reorderableList.Content);
             tile.AddComponent<ReorderableListElement>();
-            tile.AddComponent<TMP_Text>();
+            tile.AddComponent<TextMeshProUGUI>();
         }
         SetLabels();
 

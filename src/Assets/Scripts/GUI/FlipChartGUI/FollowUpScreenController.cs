@@ -48,7 +48,7 @@ public class FollowUpScreenController : MonoBehaviour
         {
             GameObject sliderObject = new GameObject("Confidence " + (i + 1));
             sliderObject.transform.SetParent(transform);
-            sliderObject.AddComponent<TMP_Text>().text = questions[i];
+            sliderObject.AddComponent<TextMeshProUGUI>().text = questions[i];
             sliders.Add(sliderObject.AddComponent<Slider>());
         }
     }
