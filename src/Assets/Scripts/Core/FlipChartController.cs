@@ -419,7 +419,7 @@ public class FlipChartController : MonoBehaviour
         }
         else
         {
-            instructionController.SetPolledInstructions2((groupCursor.trajectoryQueue.trajectory.Count - 2) / 8);
+            instructionController.SetPolledInstructions2((groupCursor.trajectoryQueue.trajectory.Count - 2) / GroupCursorController.waypointsPerMove);
         }
     }
 

@@ -11,7 +11,7 @@ using UnityEngine.UI.Extensions;
 //---------------------------------------------------------------------------
 public class GroupCursorController : MonoBehaviour
 {
-    private const int waypointsPerMove = 8;
+    public const int waypointsPerMove = 8;
     private const float waypointsPerSecond = 20f;
     private const float tileHeight = 60f;
 
