@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// each job of a session, played through the example's scene as a person plays it:
+// each step of a session, played through the example's scene as a person plays it:
 // the shipped session, two players A and B, commands as typed.
 public class SceneTests
 {
